@@ -499,14 +499,14 @@ namespace Bratavan.AutoAuthCode
                     list.Add(i);
                 }
             }
-            if ((CodeStringType & CodeStringTypes.BigChar) > 0)
+            if ((CodeStringType & CodeStringTypes.UpperLetter) > 0)
             {
                 for (i = 0x41; i <= 90; i++)
                 {
                     list.Add(i);
                 }
             }
-            if ((CodeStringType & CodeStringTypes.SmallChar) > 0)
+            if ((CodeStringType & CodeStringTypes.LowerLetter) > 0)
             {
                 for (i = 0x61; i <= 0x7A; i++)
                 {
