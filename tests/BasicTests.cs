@@ -68,6 +68,10 @@ public class BasicTests
         basic.MaxSize(path, 400, 200);
         Assert.Equal(new Size(333, 200), SizeOfFile(path));
 
+        path = SavedFile(Filled(1000, 600, Color.Green));
+        basic.MaxSize(path, 500, 590);
+        Assert.Equal(new Size(500, 300), SizeOfFile(path));
+
         // A limit of zero is no limit, and an image inside its limits keeps its size.
         Assert.Equal(new Size(1000, 600), basic.GetSize(new Rectangle(0, 0, 1000, 600), new Rectangle(0, 0, 0, 600)).Size);
     }

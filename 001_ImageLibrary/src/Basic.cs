@@ -227,10 +227,9 @@ namespace  ImageLibrary
 				// 400 gives height 240.
 				reRectangle.Height =(int)((decimal)OldRectangle.Height *((decimal)reRectangle.Width /(decimal)OldRectangle.Width));
 			}
-			// Runs after the width step but scales from the original size, so when both limits
-			// bite the height limit wins outright: 1000x600 with limits 400x200 gives 333x200,
-			// which still fits.
-			if(SetRectangle.Height>0 && OldRectangle.Height>SetRectangle.Height)
+			// Runs after the width step and tests the height that step gave, scaling from the
+			// original size: 1000x600 with limits 400x200 gives 333x200, with 500x590 gives 500x300.
+			if(SetRectangle.Height>0 && reRectangle.Height>SetRectangle.Height)
 			{
 				reRectangle.Height =SetRectangle.Height;
 				reRectangle.Width =(int)((decimal)OldRectangle.Width *((decimal)reRectangle.Height /(decimal)OldRectangle.Height));
