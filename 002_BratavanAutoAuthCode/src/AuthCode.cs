@@ -9,6 +9,10 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Security.Cryptography;
+[assembly: WebResource("Bratavan.AutoAuthCode.script.js", "text/javascript")]
+[assembly: WebResource("Bratavan.AutoAuthCode.loading.gif", "image/gif")]
+[assembly: WebResource("Bratavan.AutoAuthCode.ok.jpg", "image/jpeg")]
+[assembly: WebResource("Bratavan.AutoAuthCode.err.jpg", "image/jpeg")]
 namespace Bratavan.AutoAuthCode
 {
 
@@ -414,7 +418,7 @@ namespace Bratavan.AutoAuthCode
             string postedText = "";
             try
             {
-                isTextPosted = string.IsNullOrEmpty(System.Web.HttpContext.Current.Request.QueryString[textID]);
+                isTextPosted = !string.IsNullOrEmpty(System.Web.HttpContext.Current.Request.QueryString[textID]);
                 postedText = System.Web.HttpContext.Current.Request.Form[textID];
             }
             catch { }

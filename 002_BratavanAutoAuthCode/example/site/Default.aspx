@@ -8,7 +8,7 @@
 </script>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>AuthCode</title></head>
+<head runat="server"><meta charset="utf-8" /><title>AuthCode</title></head>
 <body>
     <form id="form1" runat="server">
         <bratavan:AuthCode ID="Code" runat="server" />
