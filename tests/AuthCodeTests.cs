@@ -1,7 +1,9 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using Bratavan.AutoAuthCode;
 using Xunit;
 
 public class AuthCodeTests : IClassFixture<ExampleSite>
@@ -59,9 +61,62 @@ public class AuthCodeTests : IClassFixture<ExampleSite>
     }
 
     [Fact]
-    public void SubmitOfTheStoredCodeMatches()
+    public void SubmitOfTheStoredCodeMatchesAndShowsNoError()
     {
-        Assert.Contains("IsMatch: True", Submit(true));
-        Assert.Contains("IsMatch: False", Submit(false));
+        const string error = "<img title=\"验证码错误!\" style=\"display:none;\"";
+        string right = Submit(true);
+        Assert.Contains("IsMatch: True", right);
+        Assert.Contains(error, right);
+        string wrong = Submit(false);
+        Assert.Contains("IsMatch: False", wrong);
+        Assert.DoesNotContain(error, wrong);
+    }
+
+    [Fact]
+    public void CombinedTypesGiveCodesOfThoseCharacters()
+    {
+        site.GetText("Options.aspx");
+        string code = site.GetText("Session.aspx");
+        Assert.Matches("^[A-Z0-9]{40}$", code);
+        Assert.Matches("[A-Z]", code);
+        Assert.Matches("[0-9]", code);
+    }
+
+    [Fact]
+    public void NextImgTextShowsOnTheLinkAndTheImage()
+    {
+        string page = site.GetText("Options.aspx");
+        Assert.Contains("title=\"Another image\"", page);
+        Assert.Contains(">Another image</span>", page);
+        Assert.DoesNotContain("换一张图片", page);
+    }
+
+    [Fact]
+    public void ClearSessionAfterRenderingLeavesNoCode()
+    {
+        site.GetText("");
+        Assert.NotEmpty(site.GetText("Session.aspx"));
+        site.GetText("Clear.aspx");
+        Assert.Empty(site.GetText("Session.aspx"));
+    }
+
+    [Fact]
+    public void GetBitmapDrawsInTheGivenStyle()
+    {
+        using (Bitmap image = new AuthCode().GetBitmap("1234", new ImageStyle { Width = 120, Height = 40 }))
+            Assert.Equal(new Size(120, 40), image.Size);
+    }
+
+    [Fact]
+    public void ImageStyleTurnsIntoTextAndBack()
+    {
+        ImageStyle style = new ImageStyle { ImgBgColor = Color.Gold, TextColor1 = Color.Navy, TextFontSize = 20, Width = 90, Height = 30 };
+        ImageStyleTypeConver converter = new ImageStyleTypeConver();
+        string text = (string)converter.ConvertTo(style, typeof(string));
+        ImageStyle back = (ImageStyle)converter.ConvertFrom(text);
+        Assert.Equal(text, converter.ConvertTo(back, typeof(string)));
+        Assert.Equal(Color.Gold.ToArgb(), back.ImgBgColor.ToArgb());
+        Assert.Equal(new Size(90, 30), back.ImgSize);
+        Assert.Throws<Exception>(() => converter.ConvertTo(42, typeof(string)));
     }
 }

@@ -1,28 +1,27 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
-// A copy of the example site with pages of the tests' own, served by the example's serve.sh.
+// A copy of the example site with the pages in tests/site, served by the example's serve.sh.
 public class ExampleSite : IDisposable
 {
-    public const string SessionPage = "<%@ Page Language=\"C#\" %><%= Session[\"Code$codeText\"] %>";
-
     readonly string site = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     readonly Process server;
     readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
 
     public ExampleSite()
     {
-        string example = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_BratavanAutoAuthCode/example"));
+        string tests = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../..");
+        string example = Path.GetFullPath(Path.Combine(tests, "../002_BratavanAutoAuthCode/example"));
         Directory.CreateDirectory(site);
-        foreach (string page in Directory.GetFiles(Path.Combine(example, "site"), "*.aspx"))
+        foreach (string page in Directory.GetFiles(Path.Combine(example, "site"), "*.aspx").Concat(Directory.GetFiles(Path.Combine(tests, "site"), "*.aspx")))
             File.Copy(page, Path.Combine(site, Path.GetFileName(page)));
-        File.WriteAllText(Path.Combine(site, "Session.aspx"), SessionPage);
 
         ProcessStartInfo start = new ProcessStartInfo("bash", "\"" + Path.Combine(example, "serve.sh") + "\" \"" + site + "\"") { UseShellExecute = false };
         int port = FreePort();

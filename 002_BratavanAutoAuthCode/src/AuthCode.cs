@@ -74,6 +74,8 @@ namespace Bratavan.AutoAuthCode
             }
         }
 
+        private bool isPostedMatch;
+
         private ImageStyle imageStyle = new ImageStyle();
         /// <summary>
         /// 验证码图像样式
@@ -317,7 +319,7 @@ namespace Bratavan.AutoAuthCode
         /// <returns>验证码实际显示的图像</returns>
         public virtual Bitmap GetBitmap(string codeText, ImageStyle imgStyle)
         {
-            Bitmap bitMp = BitmapProvide.GetBitmap(ImageType, codeText, imageStyle);
+            Bitmap bitMp = BitmapProvide.GetBitmap(ImageType, codeText, imgStyle);
             return bitMp;
         }
 
@@ -335,11 +337,12 @@ namespace Bratavan.AutoAuthCode
 
                 if (textID == "")
                     GetID();
+                isPostedMatch = this.IsMatch;
                 this.Text = GetCodeString();
 
                 #region 错误提示脚本
                 authScript = "";
-                if (this.Page != null && this.Page.IsPostBack && !this.IsMatch &&
+                if (this.Page != null && this.Page.IsPostBack && !isPostedMatch &&
                     (this.ErrorShowType == ErrorShowTypes.ImageAndAlert || this.ErrorShowType == ErrorShowTypes.AlertMessage))
                     authScript = "\n <script>alert(\"验证码错误\");</script>";
                 #endregion
@@ -431,11 +434,11 @@ namespace Bratavan.AutoAuthCode
                     changeImgNextText = @"
          <td style=""padding:0;margin:0;height:25px;line-height:25px;"" valign=""bottom"">
              <span style=""cursor:pointer;color:#ff7755; font-size:12px;text-decoration:underline;"" 
-             onclick=""document.getElementById('" + textID + IdSeparator + @"img').src='?" + textID + "=c" + new Random().Next(10000, 55555) + @"&___clientRandom='+Math.random()"" >换一张图片</span>
+             onclick=""document.getElementById('" + textID + IdSeparator + @"img').src='?" + textID + "=c" + new Random().Next(10000, 55555) + @"&___clientRandom='+Math.random()"" >" + NextImgText + @"</span>
          </td>";
 
                 string errorMsg = "display:none;";
-                if (this.Page != null && this.Page.IsPostBack && !this.IsMatch &&
+                if (this.Page != null && this.Page.IsPostBack && !isPostedMatch &&
                     (this.ErrorShowType == ErrorShowTypes.ImageAndAlert || this.ErrorShowType == ErrorShowTypes.ImageOnRight))
                     errorMsg = "";
 
@@ -460,7 +463,7 @@ namespace Bratavan.AutoAuthCode
              </tr></table>
          </td>" + seplineHtml + @"
          <td style=""padding:0;margin:0;padding-top:0 !important;padding-top:2px;height:25px;"">
-             <img style=""cursor:pointer;"" title=""换一张图片"" id=""" + textID + IdSeparator + @"img"" border=""0"" alt="""" " +
+             <img style=""cursor:pointer;"" title=""" + NextImgText + @""" id=""" + textID + IdSeparator + @"img"" border=""0"" alt="""" " +
                  (this.EnableNextImgText ? "onclick=\"this.src='?" + textID + "=c" + new Random().Next(100000, 555555) + "&___clientRandom='+Math.random()\"" : "")
                  + @" src=""?" + textID + "=c" + new Random().Next(555555, 999999) + @""" />
          </td>" + seplineHtml + changeImgNextText + @"

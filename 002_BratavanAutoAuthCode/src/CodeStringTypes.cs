@@ -3,6 +3,7 @@ namespace Bratavan.AutoAuthCode
     /// <summary>
     ///  验证码类型 (对应数值相加)
     /// </summary>
+    [System.Flags]
     public enum CodeStringTypes
     {
         /// <summary>
