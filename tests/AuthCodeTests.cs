@@ -48,7 +48,9 @@ public class AuthCodeTests : IClassFixture<ExampleSite>
         site.GetText("");
         var response = site.Get("?Code$codeText=c123456");
         Assert.Equal("image/gif", response.Content.Headers.ContentType.MediaType.ToLower());
-        Assert.Equal("GIF8", System.Text.Encoding.ASCII.GetString(response.Content.ReadAsByteArrayAsync().Result, 0, 4));
+        byte[] gif = response.Content.ReadAsByteArrayAsync().Result;
+        Assert.Equal("GIF8", System.Text.Encoding.ASCII.GetString(gif, 0, 4));
+        Assert.Equal((byte)';', gif[gif.Length - 1]);
     }
 
     [Fact]
@@ -110,12 +112,13 @@ public class AuthCodeTests : IClassFixture<ExampleSite>
     [Fact]
     public void ImageStyleTurnsIntoTextAndBack()
     {
-        ImageStyle style = new ImageStyle { ImgBgColor = Color.Gold, TextColor1 = Color.Navy, TextFontSize = 20, Width = 90, Height = 30 };
+        ImageStyle style = new ImageStyle { ImgBgColor = Color.Gold, TextColor1 = Color.FromArgb(10, 20, 30), TextFontSize = 20, Width = 90, Height = 30 };
         ImageStyleTypeConver converter = new ImageStyleTypeConver();
         string text = (string)converter.ConvertTo(style, typeof(string));
         ImageStyle back = (ImageStyle)converter.ConvertFrom(text);
         Assert.Equal(text, converter.ConvertTo(back, typeof(string)));
         Assert.Equal(Color.Gold.ToArgb(), back.ImgBgColor.ToArgb());
+        Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), back.TextColor1.ToArgb());
         Assert.Equal(new Size(90, 30), back.ImgSize);
         Assert.Throws<Exception>(() => converter.ConvertTo(42, typeof(string)));
     }

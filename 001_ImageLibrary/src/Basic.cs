@@ -80,14 +80,15 @@ namespace  ImageLibrary
 			Image bitmap=System.Drawing.Image.FromFile(OriginPatch);
 			if (_newheight==0&&_newwidth==0)
 			{
-				// These early returns skip saving, so no file is written when no resize is needed,
-				// and the loaded source stays open.
+				// These early returns skip saving, so no file is written when no resize is needed.
+				bitmap.Dispose();
 				return;
 			}
 			if (_newwidth==0)
 			{
 				if (_newheight>=bitmap.Height)
 				{
+					bitmap.Dispose();
 					return;
 				}
 				else
@@ -99,6 +100,7 @@ namespace  ImageLibrary
 			{
 				if (_newwidth>=bitmap.Width)
 				{
+					bitmap.Dispose();
 					return;
 				}
 				else
@@ -197,12 +199,17 @@ namespace  ImageLibrary
 					newg.Dispose();
 					outimage=(Image)newImage.Clone();
 					newImage.Dispose();
+					System.Drawing.Imaging.ImageFormat format=bitmap.RawFormat;
 					// The source is released before saving because Image.FromFile keeps the file
 					// locked, so saving over the same path would fail otherwise.
 					bitmap.Dispose();
-					outimage.Save(OriginPatch);
+					outimage.Save(OriginPatch,format);
 					outimage.Dispose();
 				}
+			}
+			else
+			{
+				bitmap.Dispose();
 			}
 		}
 	
@@ -333,6 +340,7 @@ namespace  ImageLibrary
 			g.DrawImage(addpicmake_str2, new
 								Rectangle(intMarWidth,intMarHeight,addpicmake_str2.Width,addpicmake_str2.Height), 
 								0, 0, addpicmake_str2.Width, addpicmake_str2.Height, GraphicsUnit.Pixel);
+			g.Dispose();
 			return addpicmake_str1;
 		}
 		#endregion

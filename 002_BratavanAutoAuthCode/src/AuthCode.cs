@@ -557,6 +557,7 @@ namespace Bratavan.AutoAuthCode
                 ms.Close();
                 ms.Dispose();
                 image.Dispose();
+                HttpContext.Current.Response.End();
             }
         }
         private void ParseAjaxCommand(string command, string param)

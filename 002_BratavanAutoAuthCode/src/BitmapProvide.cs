@@ -23,9 +23,11 @@ namespace Bratavan.AutoAuthCode
             SizeF realSize = new SizeF((size.Width > imgStyle.ImgSize.Width) ? size.Width : imgStyle.ImgSize.Width,
                                        (size.Height > imgStyle.ImgSize.Height) ? size.Height : imgStyle.ImgSize.Height);
 
+            g.Dispose();
+            image.Dispose();
             image = new Bitmap((int)realSize.Width, (int)realSize.Height);
             g = Graphics.FromImage(image);
-
+            g.Dispose();
             g = Graphics.FromImage(image);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
@@ -42,6 +44,8 @@ namespace Bratavan.AutoAuthCode
                     DrawGrid(ref g, ref image, font, codeText, imgStyle);
                     break;
             }
+            g.Dispose();
+            font.Dispose();
             return image;
         }
 
@@ -58,7 +62,7 @@ namespace Bratavan.AutoAuthCode
                 int x2 = rand.Next(image.Width);
                 int y1 = rand.Next(image.Height);
                 int y2 = rand.Next(image.Height);
-                g.DrawLine(new Pen(imgStyle.ImgNoiseColor), x1, y1, x2, y2);
+                using (Pen pen = new Pen(imgStyle.ImgNoiseColor)) g.DrawLine(pen, x1, y1, x2, y2);
             }
 
             LinearGradientBrush lgb = new LinearGradientBrush(new Rectangle(0, 0, (int)size.Width, (int)size.Height),

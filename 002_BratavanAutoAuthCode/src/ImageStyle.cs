@@ -161,12 +161,12 @@ namespace Bratavan.AutoAuthCode
 
                 // Keys match case-sensitively. Any missing key leaves the field initializer's
                 // default, so "Width=80" alone gives a White background and font size 17.
-                if (dic.ContainsKey("ImgBgColor")) imgStyle.ImgBgColor = Color.FromName(dic["ImgBgColor"]);
-                if (dic.ContainsKey("ImgBorderColor")) imgStyle.ImgBorderColor = Color.FromName(dic["ImgBorderColor"]);
-                if (dic.ContainsKey("ImgNoiseColor")) imgStyle.ImgNoiseColor = Color.FromName(dic["ImgNoiseColor"]);
+                if (dic.ContainsKey("ImgBgColor")) imgStyle.ImgBgColor = ToColor(dic["ImgBgColor"]);
+                if (dic.ContainsKey("ImgBorderColor")) imgStyle.ImgBorderColor = ToColor(dic["ImgBorderColor"]);
+                if (dic.ContainsKey("ImgNoiseColor")) imgStyle.ImgNoiseColor = ToColor(dic["ImgNoiseColor"]);
 
-                if (dic.ContainsKey("TextColor1")) imgStyle.TextColor1 = Color.FromName(dic["TextColor1"]);
-                if (dic.ContainsKey("TextColor2")) imgStyle.TextColor2 = Color.FromName(dic["TextColor2"]);
+                if (dic.ContainsKey("TextColor1")) imgStyle.TextColor1 = ToColor(dic["TextColor1"]);
+                if (dic.ContainsKey("TextColor2")) imgStyle.TextColor2 = ToColor(dic["TextColor2"]);
                 // int.Parse throws on empty or non-numeric text rather than falling back to the
                 // default.
                 if (dic.ContainsKey("TextFontSize")) imgStyle.TextFontSize = int.Parse(dic["TextFontSize"]);
@@ -198,8 +198,8 @@ namespace Bratavan.AutoAuthCode
 
                 ImageStyle imgStyle = value as ImageStyle;
                 // Produces the same Key=Value list that ConvertFrom parses. A named colour writes
-                // its known name, which FromName maps back. Width and Height are written
-                // separately rather than as ImgSize.
+                // its known name and any other its ARGB value in hex, which ToColor maps back.
+                // Width and Height are written separately rather than as ImgSize.
                 return "ImgBgColor=" + imgStyle.ImgBgColor.Name
                     + ",ImgBorderColor=" + imgStyle.ImgBorderColor.Name
                     + ",ImgNoiseColor=" + imgStyle.ImgNoiseColor.Name
@@ -210,6 +210,15 @@ namespace Bratavan.AutoAuthCode
                     + ",Height=" + imgStyle.Height;
             }
             return base.ConvertTo(context, culture, value, destinationType);
+        }
+
+        private static Color ToColor(string name)
+        {
+            int argb;
+            Color color = Color.FromName(name);
+            if (!color.IsKnownColor && int.TryParse(name, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out argb))
+                color = Color.FromArgb(argb);
+            return color;
         }
     }
 }
