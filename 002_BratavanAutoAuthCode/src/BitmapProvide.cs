@@ -27,8 +27,7 @@ namespace Bratavan.AutoAuthCode
             image.Dispose();
             image = new Bitmap((int)realSize.Width, (int)realSize.Height);
             g = Graphics.FromImage(image);
-            g.Dispose();
-            g = Graphics.FromImage(image);
+
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 
