@@ -18,7 +18,7 @@ public class ExampleSite : IDisposable
     public ExampleSite()
     {
         string tests = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../..");
-        string example = Path.GetFullPath(Path.Combine(tests, "../002_BratavanAutoAuthCode/example"));
+        string example = Path.GetFullPath(Path.Combine(tests, "../Bratavan.AutoAuthCode/example"));
         Directory.CreateDirectory(site);
         foreach (string page in Directory.GetFiles(Path.Combine(example, "site"), "*.aspx").Concat(Directory.GetFiles(Path.Combine(tests, "site"), "*.aspx")))
             File.Copy(page, Path.Combine(site, Path.GetFileName(page)));
