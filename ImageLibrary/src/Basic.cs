@@ -37,7 +37,7 @@ namespace  ImageLibrary
 				{
 					// Truncates toward zero, e.g. 800x600 at height 100 gives width 133; a result
 					// of 0 makes the Bitmap constructor throw.
-					_newwidth=(int)((float)reimgsize_bitmap.Width*((float)_newheight/(float) reimgsize_bitmap.Height));
+					_newwidth=(int)(reimgsize_bitmap.Width*((float)_newheight/reimgsize_bitmap.Height));
 				}
 			}
 			else if(_newheight==0)
@@ -49,7 +49,7 @@ namespace  ImageLibrary
 				}
 				else
 				{
-					_newheight=(int)(reimgsize_bitmap.Height*((float)_newwidth/(float)reimgsize_bitmap.Width));
+					_newheight=(int)(reimgsize_bitmap.Height*((float)_newwidth/reimgsize_bitmap.Width));
 				}
 			}
 			// When both sizes are given the image is stretched to them without keeping its
@@ -93,7 +93,7 @@ namespace  ImageLibrary
 				}
 				else
 				{
-					_newwidth=(int)((float)bitmap.Width*((float)_newheight/(float) bitmap.Height));
+					_newwidth=(int)(bitmap.Width*((float)_newheight/bitmap.Height));
 				}
 			}
 			else if(_newheight==0)
@@ -105,7 +105,7 @@ namespace  ImageLibrary
 				}
 				else
 				{
-					_newheight=(int)(bitmap.Height*((float)_newwidth/(float)bitmap.Width));
+					_newheight=(int)(bitmap.Height*((float)_newwidth/bitmap.Width));
 				}
 			}
 			using(Image newImage=new Bitmap(_newwidth,_newheight))
@@ -149,7 +149,7 @@ namespace  ImageLibrary
 				}
 				else
 				{
-					_newwidth=(int)((float)reimgsize_bitmap.Width*((float)_newheight/(float) reimgsize_bitmap.Height));
+					_newwidth=(int)(reimgsize_bitmap.Width*((float)_newheight/reimgsize_bitmap.Height));
 				}
 			}
 			else if(_newheight==0)
@@ -160,7 +160,7 @@ namespace  ImageLibrary
 				}
 				else
 				{
-					_newheight=(int)(reimgsize_bitmap.Height*((float)_newwidth/(float)reimgsize_bitmap.Width));
+					_newheight=(int)(reimgsize_bitmap.Height*((float)_newwidth/reimgsize_bitmap.Width));
 				}
 			}
 			using(Image newImage=new Bitmap(_newwidth,_newheight))
@@ -184,18 +184,16 @@ namespace  ImageLibrary
 		{
 			Image bitmap=System.Drawing.Image.FromFile(OriginPatch);
 			Image outimage;
-			Rectangle Rat;
-            Rat = new Rectangle();
-			Rat =GetSize(new Rectangle(0,0,bitmap.Width,bitmap.Height),new Rectangle(0,0,MaxWidth,MaxHeight));
+			Rectangle newSize=GetSize(new Rectangle(0,0,bitmap.Width,bitmap.Height),new Rectangle(0,0,MaxWidth,MaxHeight));
 			
 			// The file is rewritten only when a size actually changed.
-			if(bitmap.Width !=Rat.Width || bitmap.Height !=Rat.Height)
+			if(bitmap.Width !=newSize.Width || bitmap.Height !=newSize.Height)
 			{ 
-				using(Image newImage=new Bitmap(Rat.Width,Rat.Height))
+				using(Image newImage=new Bitmap(newSize.Width,newSize.Height))
 				{
 					Graphics newg=Graphics.FromImage(newImage);
 					newg.InterpolationMode=InterpolationMode.HighQualityBilinear;  
-					newg.DrawImage(bitmap,new Rectangle(0,0,Rat.Width,Rat.Height),new Rectangle(0,0,bitmap.Width,bitmap.Height),GraphicsUnit.Pixel);
+					newg.DrawImage(bitmap,new Rectangle(0,0,newSize.Width,newSize.Height),new Rectangle(0,0,bitmap.Width,bitmap.Height),GraphicsUnit.Pixel);
 					newg.Dispose();
 					outimage=(Image)newImage.Clone();
 					newImage.Dispose();
@@ -221,8 +219,7 @@ namespace  ImageLibrary
 		/// <returns></returns>
 		public Rectangle GetSize(Rectangle OldRectangle,Rectangle SetRectangle)
 		{
-			Rectangle reRectangle;
-            reRectangle = new Rectangle();
+			Rectangle reRectangle=new Rectangle();
 			reRectangle.Width =OldRectangle.Width;
 			reRectangle.Height =OldRectangle.Height;
 			// A limit of zero or below means no limit on that side; images already inside the
@@ -232,14 +229,14 @@ namespace  ImageLibrary
 				reRectangle.Width =SetRectangle.Width;
 				// Decimal keeps the ratio exact before truncating, e.g. 1000x600 limited to width
 				// 400 gives height 240.
-				reRectangle.Height =(int)((decimal)OldRectangle.Height *((decimal)reRectangle.Width /(decimal)OldRectangle.Width));
+				reRectangle.Height =(int)(OldRectangle.Height *((decimal)reRectangle.Width /OldRectangle.Width));
 			}
 			// Runs after the width step and tests the height that step gave, scaling from the
 			// original size: 1000x600 with limits 400x200 gives 333x200, with 500x590 gives 500x300.
 			if(SetRectangle.Height>0 && reRectangle.Height>SetRectangle.Height)
 			{
 				reRectangle.Height =SetRectangle.Height;
-				reRectangle.Width =(int)((decimal)OldRectangle.Width *((decimal)reRectangle.Height /(decimal)OldRectangle.Height));
+				reRectangle.Width =(int)(OldRectangle.Width *((decimal)reRectangle.Height /OldRectangle.Height));
 			}
 			return reRectangle;
 
@@ -263,8 +260,7 @@ namespace  ImageLibrary
 			// wide cropped to 50 gives XX = 25.
 			int YY = (cutimg_img.Height - cutimg_h)/2;
 			// The cast assumes the source is a Bitmap, and the crop keeps the source pixel format.
-			Image returnimg =((Bitmap)cutimg_img).Clone(new Rectangle(XX,YY,cutimg_w,cutimg_h),cutimg_img.PixelFormat);
-			return returnimg;
+			return ((Bitmap)cutimg_img).Clone(new Rectangle(XX,YY,cutimg_w,cutimg_h),cutimg_img.PixelFormat);
 		}
 		#endregion
 
