@@ -319,15 +319,12 @@ namespace Bratavan.AutoAuthCode
         /// <returns>验证码实际显示的图像</returns>
         public virtual Bitmap GetBitmap(string codeText, ImageStyle imgStyle)
         {
-            Bitmap bitMp = BitmapProvide.GetBitmap(ImageType, codeText, imgStyle);
-            return bitMp;
+            return BitmapProvide.GetBitmap(ImageType, codeText, imgStyle);
         }
 
         protected override void OnPreRender(EventArgs e)
         {
-            string authScript;
-            bool res = string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["___command"]);
-            if (!res)
+            if (!string.IsNullOrEmpty(HttpContext.Current.Request.QueryString["___command"]))
             {
                 ParseAjaxCommand(HttpContext.Current.Request.QueryString["___command"], HttpContext.Current.Request.QueryString["___param"]);
             }
@@ -341,17 +338,17 @@ namespace Bratavan.AutoAuthCode
                 this.Text = GetCodeString();
 
                 #region 错误提示脚本
-                authScript = "";
+                string authScript = "";
                 if (this.Page != null && this.Page.IsPostBack && !isPostedMatch &&
                     (this.ErrorShowType == ErrorShowTypes.ImageAndAlert || this.ErrorShowType == ErrorShowTypes.AlertMessage))
                     authScript = "\n <script>alert(\"验证码错误\");</script>";
                 #endregion
 
                 #region 判断验证码脚本
-                string authScript2 = "";
+                string checkScript = "";
                 if (this.EnableClientValidate)
                 {
-                    authScript2 = @"
+                    checkScript = @"
  <script>
      function ___authCode_checkCode(){
          if(document.getElementById('" + textID + @"').value==''){alert('请输入验证码!');return false;}
@@ -371,8 +368,8 @@ namespace Bratavan.AutoAuthCode
                 if (authScript != "")
                     this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "___authScript", authScript);
 
-                if (authScript2 != "")
-                    this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "___authScript2", authScript2);
+                if (checkScript != "")
+                    this.Page.ClientScript.RegisterStartupScript(this.Page.GetType(), "___authScript2", checkScript);
 
                 this.Page.ClientScript.RegisterClientScriptInclude("___ajax",
                     this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Bratavan.AutoAuthCode.script.js"));
@@ -384,13 +381,12 @@ namespace Bratavan.AutoAuthCode
         
         public override void RenderBeginTag(HtmlTextWriter writer)
         {
-            string authInfo;
             if (this.Page == null || this.Page.Form == null)
                 return;
             if (this.ID == null)
                 this.EnsureID();
             #region  authInfo说明
-            authInfo = @"
+            string authInfo = @"
  <!--####################################################################################-->
  <!--#                               Auto Auth-Code 说明                                #-->
  <!--#          作者：王小明  联系：author@mail.example 时间:2009-05-11                 #-->
@@ -417,17 +413,17 @@ namespace Bratavan.AutoAuthCode
 
             #region 文本框及提示信息
             //判断文本输入框里原始的文本
-            bool isTextPosted = false;
+            bool isImageRequested = false;
             string postedText = "";
             try
             {
-                isTextPosted = !string.IsNullOrEmpty(System.Web.HttpContext.Current.Request.QueryString[textID]);
+                isImageRequested = !string.IsNullOrEmpty(System.Web.HttpContext.Current.Request.QueryString[textID]);
                 postedText = System.Web.HttpContext.Current.Request.Form[textID];
             }
             catch { }
             #region 文本框移向图片右方
 
-            if (!isTextPosted)
+            if (!isImageRequested)
             {
                 string changeImgNextText = "";
                 if (this.EnableNextImgText && this.IsShowNextImgText)
@@ -437,16 +433,16 @@ namespace Bratavan.AutoAuthCode
              onclick=""document.getElementById('" + textID + IdSeparator + @"img').src='?" + textID + "=c" + new Random().Next(10000, 55555) + @"&___clientRandom='+Math.random()"" >" + NextImgText + @"</span>
          </td>";
 
-                string errorMsg = "display:none;";
+                string errorImageStyle = "display:none;";
                 if (this.Page != null && this.Page.IsPostBack && !isPostedMatch &&
                     (this.ErrorShowType == ErrorShowTypes.ImageAndAlert || this.ErrorShowType == ErrorShowTypes.ImageOnRight))
-                    errorMsg = "";
+                    errorImageStyle = "";
 
                 string codeImageHtml = "<td id=\"___authStr\"><img title=\"正在验证...\" style=\"display:none;\" src=\""
                          + this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Bratavan.AutoAuthCode.loading.gif")
                          + "\" /><img title=\"验证码正确!\" style=\"display:none;\" src=\""
                          + this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Bratavan.AutoAuthCode.ok.jpg")
-                         + "\" /><img title=\"验证码错误!\" style=\"" + errorMsg + @""" src=""" + this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Bratavan.AutoAuthCode.err.jpg") + "\" /></td>";
+                         + "\" /><img title=\"验证码错误!\" style=\"" + errorImageStyle + @""" src=""" + this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Bratavan.AutoAuthCode.err.jpg") + "\" /></td>";
 
                 string seplineHtml = "";
                 if (LayoutDirection == LayoutDirections.Vertical)
@@ -501,21 +497,21 @@ namespace Bratavan.AutoAuthCode
             int i;
             if ((CodeStringType & CodeStringTypes.Number) > 0)
             {
-                for (i = 0x30; i <= 0x39; i++)
+                for (i = '0'; i <= '9'; i++)
                 {
                     list.Add(i);
                 }
             }
             if ((CodeStringType & CodeStringTypes.UpperLetter) > 0)
             {
-                for (i = 0x41; i <= 90; i++)
+                for (i = 'A'; i <= 'Z'; i++)
                 {
                     list.Add(i);
                 }
             }
             if ((CodeStringType & CodeStringTypes.LowerLetter) > 0)
             {
-                for (i = 0x61; i <= 0x7A; i++)
+                for (i = 'a'; i <= 'z'; i++)
                 {
                     list.Add(i);
                 }
@@ -526,9 +522,8 @@ namespace Bratavan.AutoAuthCode
             for (int j = 0; j < CodeStringLength; j++)
             {
                 rd.GetBytes(randomBytes);
-                int num = (int)(BitConverter.ToUInt32(randomBytes, 0) % (uint)list.Count);
-                int num2 = list[num];
-                verifyCode += ((char)num2).ToString();
+                int index = (int)(BitConverter.ToUInt32(randomBytes, 0) % (uint)list.Count);
+                verifyCode += ((char)list[index]).ToString();
             }
             return verifyCode;
         }
