@@ -129,16 +129,16 @@ namespace Bratavan.AutoAuthCode
             for (int i = 0; i < codeText.Length; i++)
             {
                 SizeF cSize = g.MeasureString(codeText[i].ToString(), font);
-                float cWideth = rand.Next(800, 1000) / 1000.0f;
+                float cWidth = rand.Next(800, 1000) / 1000.0f;
                 float cHeight = rand.Next(700, 1000) / 1000.0f;
-                cSize.Width *= cWideth;
+                cSize.Width *= cWidth;
                 cSize.Height *= cHeight;
 
                 int top= rand.Next(0, (int)(image.Height - cSize.Height * 0.7) / 2);
                 float angle = rand.Next(-100, 100) / 10;
 
                 g.TranslateTransform(left, top);
-                g.ScaleTransform(cWideth, cHeight);
+                g.ScaleTransform(cWidth, cHeight);
                 g.RotateTransform(angle);
                 
 

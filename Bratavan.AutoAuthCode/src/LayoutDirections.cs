@@ -6,7 +6,7 @@ namespace Bratavan.AutoAuthCode
     public enum LayoutDirections
     {
         /// <summary>
-        /// Direction in which the code's characters are laid out.
+        /// The text box, the image and the change-image text side by side; Vertical stacks them.
         /// </summary>
         Horizontal = 0,
         Vertical = 1
